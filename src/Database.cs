@@ -326,7 +326,7 @@ namespace jalvoza.lanrera
 
         /// <summary>
         /// When R is above 1, limits a sheet name ending in "$" to a range starting at row R in
-        /// column A; for example "Sheet1$" with R 3 becomes "Sheet1$A3:XFD", or "Sheet1$A3:IU" for
+        /// column A; for example "Sheet1$" with R 3 becomes "Sheet1$A3:XFD", or "Sheet1$A3:IV" for
         /// the older format's last column.
         /// </summary>
         public static string GetTableRC(string tableName, decimal R, bool xlsxFlag = true)
@@ -334,7 +334,7 @@ namespace jalvoza.lanrera
             string tname = tableName;
             if (R > 1 && tname.EndsWith("$"))
             {
-                string C = xlsxFlag ? "XFD" : "IU";
+                string C = xlsxFlag ? "XFD" : "IV";
                 tname = string.Format("{0}A{1}:{2}", tname, R, C);
             }
             return tname;

@@ -31,35 +31,24 @@ namespace jalvoza.lanrera
             }
         }
 
-        enum Step { up, down }
-
-        Step step;
         public void Add(string text)
         {
-            Intex = int.MaxValue;
             history.Add(text);
+            Intex = int.MaxValue;
         }
 
+        // The index sits on the entry shown last; each step moves it, then reads through the
+        // clamped getter, so neither direction repeats an entry except at the ends.
         public string Up()
         {
-            string res;
-            // After a Down, the index already sits one past what was shown, so it is moved before
-            // reading; otherwise it reads then moves.
-            if (step == Step.down) res = history[--Intex];
-            else res = history[Intex--];
-            step = Step.up;
-            return res;
+            Intex--;
+            return history[Intex];
         }
 
         public string Down()
         {
-            string res;
-            // Mirrors Up: after an Up the index sits one before what was shown, so it is moved
-            // first to avoid repeating the same entry.
-            if (step != Step.down) res = history[++Intex];
-            else res = history[Intex++];
-            step = Step.down;
-            return res;
+            Intex++;
+            return history[Intex];
         }
     }
 }

@@ -42,6 +42,14 @@ namespace jalvoza.lanrera.Tests
             Assert.Equal(new[] { "1|a|10", "2|b|20", "3|c|30" }, Rows(dt));
         }
 
+        [Fact]
+        public void TableRangeEndsAtTheFormatsLastColumn()
+        {
+            Assert.Equal("Sheet1$A3:IV", DataBase.GetTableRC("Sheet1$", 3, false));
+            Assert.Equal("Sheet1$A3:XFD", DataBase.GetTableRC("Sheet1$", 3, true));
+            Assert.Equal("Sheet1$", DataBase.GetTableRC("Sheet1$", 1, false));
+        }
+
         [Theory]
         [InlineData("=", null, "|4,1|,2|2,3|3")]
         [InlineData("<>", null, "|4,1|")]
