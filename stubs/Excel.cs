@@ -54,7 +54,7 @@ namespace Microsoft.Office.Interop.Excel
             get
             {
                 var m = Regex.Match(address, @"^([A-Z]*)(\d+)(?::[A-Z]*(\d+))?$");
-                int column = m.Groups[1].Value.Aggregate(0, (n, c) => n * 26 + c - 'A' + 1), row = int.Parse(m.Groups[2].Value);
+                int column = System.Data.OleDb.OleDbConnection.Column(m.Groups[1].Value) + 1, row = int.Parse(m.Groups[2].Value);
                 return new Range(this, row, Math.Max(column, 1), m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : row, column == 0 ? 16384 : column);
             }
         }

@@ -123,7 +123,7 @@ namespace System.Data.OleDb
         // The rows of a CSV file, or of a sheet: "Sheet1$", or a range such as "Sheet1$A3:XFD".
         static List<object[]> Read(string file, string table)
         {
-            if (Path.GetExtension(file).ToLower() != ".xls" && Path.GetExtension(file).ToLower() != ".xlsx")
+            if (!IsWorkbook(file))
                 return File.ReadAllLines(file, Encoding.Default).Select(line => Regex.Matches(line, "(?<=^|,)(\"(?:[^\"]|\"\")*\"|[^,]*)").Cast<Match>()
                     .Select(f => Value(f.Value.StartsWith("\"") ? f.Value.Substring(1, f.Value.Length - 2).Replace("\"\"", "\"") : f.Value)).ToArray()).ToList();
             var range = Regex.Match(table, @"^(.*)\$(?:([A-Z]+)(\d+)(?::([A-Z]+)(\d*))?)?$");
@@ -142,8 +142,10 @@ namespace System.Data.OleDb
             return rows;
         }
 
+        static bool IsWorkbook(string file) => Regex.IsMatch(Path.GetExtension(file), @"^\.xlsx?$", RegexOptions.IgnoreCase);
+
         // "A" is column 0, "IV" column 255.
-        static int Column(string letters) => letters.Aggregate(0, (n, c) => n * 26 + c - 'A' + 1) - 1;
+        internal static int Column(string letters) => letters.Aggregate(0, (n, c) => n * 26 + c - 'A' + 1) - 1;
 
         static object Value(string text) =>
             text == "" ? null : double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d : (object)text;
@@ -169,7 +171,7 @@ namespace System.Data.OleDb
         {
             if (File.Exists(file)) throw new Exception("表 '" + sheetName + "' 已存在。");
             var rows = new[] { dt.Columns.Cast<DataColumn>().Select(c => (object)c.ColumnName).ToArray() }.Concat(dt.Rows.Cast<DataRow>().Select(r => r.ItemArray));
-            if (Path.GetExtension(file).ToLower() != ".xls" && Path.GetExtension(file).ToLower() != ".xlsx")
+            if (!IsWorkbook(file))
             {
                 File.WriteAllLines(file, rows.Select(r => string.Join(",", r.Select(v => v is string s ? "\"" + s.Replace("\"", "\"\"") + "\"" : Convert.ToString(v, CultureInfo.InvariantCulture)))), Encoding.Default);
                 return;
