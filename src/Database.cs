@@ -45,14 +45,15 @@ namespace jalvoza.lanrera
         }
 
         /// <summary>
-        /// Names containing a "$" followed by any character are skipped, so a plain sheet name such
-        /// as "Sheet1$" stays while ranges and names like "Sheet1$_xlnm" are dropped. Calling this
-        /// twice throws on the duplicate dictionary key.
+        /// Names containing a "$" followed by any character but a closing quote are skipped, so a sheet
+        /// name such as "Sheet1$", or "'My Sheet$'" as a name with a space is given, stays while
+        /// ranges and names like "Sheet1$_xlnm" are dropped. Calling this twice throws on the
+        /// duplicate dictionary key.
         /// </summary>
         public string[] GetNames()
         {
             Array.ForEach(
-                GetTables(FileName).Where(n => !Regex.Match(n, @"\$.").Success).ToArray(),
+                GetTables(FileName).Where(n => !Regex.Match(n, @"\$(?!'$).").Success).ToArray(),
                 x => tableName.Add(x, new Table()));
             return tableName.Keys.ToArray();
         }

@@ -34,7 +34,7 @@ namespace jalvoza.lanrera
                 //打开Excel文件
                 excelWorkbook = excelApp.Workbooks.Add(fileName);
                 //选择数据源表
-                dynamic excelSheet = excelWorkbook.Worksheets[tableName.TrimEnd('$')];
+                dynamic excelSheet = excelWorkbook.Worksheets[tableName.Trim('\'').TrimEnd('$')];
 
 
                 int rowCount = excelSheet.UsedRange.Rows.Count;

@@ -54,7 +54,9 @@ namespace System.Data.OleDb
             var dt = new DataTable();
             dt.Columns.Add("TABLE_NAME");
             var workbook = OpenWorkbook(source);
-            for (int i = 0; i < workbook.NumberOfSheets; i++) dt.Rows.Add(workbook.GetSheetName(i) + "$");
+            // As ACE does, a name with a space or other sign is given in single quotes: 'My Sheet$'.
+            for (int i = 0; i < workbook.NumberOfSheets; i++)
+                dt.Rows.Add(Regex.IsMatch(workbook.GetSheetName(i), @"^\w+$") ? workbook.GetSheetName(i) + "$" : "'" + workbook.GetSheetName(i) + "$'");
             return dt;
         }
 
@@ -120,13 +122,13 @@ namespace System.Data.OleDb
             return name;
         }
 
-        // The rows of a CSV file, or of a sheet: "Sheet1$", or a range such as "Sheet1$A3:XFD".
+        // The rows of a CSV file, or of a sheet: "Sheet1$", "'My Sheet$'", or a range such as "Sheet1$A3:XFD".
         static List<object[]> Read(string file, string table)
         {
             if (!IsWorkbook(file))
                 return File.ReadAllLines(file, Encoding.Default).Select(line => Regex.Matches(line, "(?<=^|,)(\"(?:[^\"]|\"\")*\"|[^,]*)").Cast<Match>()
                     .Select(f => Value(f.Value.StartsWith("\"") ? f.Value.Substring(1, f.Value.Length - 2).Replace("\"\"", "\"") : f.Value)).ToArray()).ToList();
-            var range = Regex.Match(table, @"^(.*)\$(?:([A-Z]+)(\d+)(?::([A-Z]+)(\d*))?)?$");
+            var range = Regex.Match(table, @"^'?(.*)\$'?(?:([A-Z]+)(\d+)(?::([A-Z]+)(\d*))?)?$");
             var sheet = OpenWorkbook(file).GetSheet(range.Groups[1].Value) ?? throw new Exception("找不到工作表 " + table);
             int firstColumn = range.Groups[2].Success ? Column(range.Groups[2].Value) : 0;
             int lastColumn = range.Groups[4].Success ? Column(range.Groups[4].Value) : int.MaxValue - 1;

@@ -22,9 +22,10 @@ namespace jalvoza.lanrera.Tests
         public void OpenListsSheetsAndFields()
         {
             Assert.True(DataBase.TestACE12());
-            var book = new DataBase(Book("open.xlsx", sheetA, new[] { new object[] { "X" } }));
-            Assert.Equal(new[] { "Sheet1$", "Sheet2$" }, book.GetNames());
+            var book = new DataBase(Book("open.xlsx", new[] { "Sheet1", "My Sheet" }, sheetA, new[] { new object[] { "X" } }));
+            Assert.Equal(new[] { "Sheet1$", "'My Sheet$'" }, book.GetNames());
             Assert.Equal(new[] { "ID", "Name", "Qty" }, book.GetFields("Sheet1$"));
+            Assert.Equal(new[] { "X" }, book.GetFields("'My Sheet$'"));
             Assert.Throws<ArgumentException>(() => book.GetNames());
 
             var csv = new DataBase(Text("open.csv", "ID,Name", "1,a"));

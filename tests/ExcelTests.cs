@@ -12,9 +12,9 @@ namespace jalvoza.lanrera.Tests
         static ExcelTests() => Excel.ExceptionMsg1 += message => throw new Exception(message);
 
         [Theory]
-        [InlineData(".xlsx", 0)]
-        [InlineData(".xls", 2)]
-        public void SplitWritesOneWorkbookPerGroup(string extension, int column2)
+        [InlineData(".xlsx", 0, "My Sheet")]
+        [InlineData(".xls", 2, "Sheet1")]
+        public void SplitWritesOneWorkbookPerGroup(string extension, int column2, string sheet)
         {
             Assert.True(Excel.TestExcel());
             var rows = new[]
@@ -25,12 +25,12 @@ namespace jalvoza.lanrera.Tests
                 new object[] { "West", "Pear", 4 },
                 new object[] { "East", "Apple", 5 },
             };
-            var file = Book("split" + column2 + extension, new[] { new object[] { "Report" }, new object[] { "Region", "Product", "Qty" } }.Concat(rows).ToArray());
+            var file = Book("split" + column2 + extension, new[] { sheet }, new[] { new object[] { "Report" }, new object[] { "Region", "Product", "Qty" } }.Concat(rows).ToArray());
             // As the main window sets it up for a header on row 2.
             new Excel
             {
                 fileName = file,
-                tableName = "Sheet1$",
+                tableName = new DataBase(file).GetNames()[0],
                 startRow = 2 + 1,
                 column1 = 1,
                 column2 = column2,
@@ -42,7 +42,7 @@ namespace jalvoza.lanrera.Tests
             foreach (var group in groups)
             {
                 var part = Path("split" + column2 + group.Key + extension);
-                var dt = DataBase.ExecuteQuery(DataBase.GetQuerySql(part, DataBase.GetTableRC("Sheet1$", 2, extension == ".xlsx")));
+                var dt = DataBase.ExecuteQuery(DataBase.GetQuerySql(part, DataBase.GetTableRC(sheet + "$", 2, extension == ".xlsx")));
                 Assert.Equal(new[] { "Region", "Product", "Qty" }, dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
                 Assert.Equal(group.Select(r => string.Join("|", r)).OrderBy(s => s), Rows(dt));
             }

@@ -18,12 +18,14 @@ namespace jalvoza.lanrera.Tests
         /// <summary>
         /// A workbook (by the name's extension) with one sheet, Sheet1, Sheet2 ..., per array of rows.
         /// </summary>
-        public static string Book(string name, params object[][][] sheets)
+        public static string Book(string name, params object[][][] sheets) => Book(name, sheets.Select((_, i) => "Sheet" + (i + 1)).ToArray(), sheets);
+
+        public static string Book(string name, string[] sheetNames, params object[][][] sheets)
         {
             IWorkbook workbook = name.EndsWith(".xls") ? new HSSFWorkbook() : (IWorkbook)new XSSFWorkbook();
             for (int i = 0; i < sheets.Length; i++)
             {
-                var sheet = workbook.CreateSheet("Sheet" + (i + 1));
+                var sheet = workbook.CreateSheet(sheetNames[i]);
                 for (int r = 0; r < sheets[i].Length; r++)
                 {
                     var row = sheet.CreateRow(r);
