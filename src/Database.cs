@@ -297,9 +297,9 @@ namespace jalvoza.lanrera
                     List<string> pList = new List<string>();
                     foreach (var obj in dt1.Columns)
                     {
-                        // Every header and value is wrapped in double quotes so embedded commas
-                        // keep their column.
-                        pList.Add(string.Format("\"{0}\"", obj));
+                        // Every header and value is wrapped in double quotes, with its own quotes
+                        // doubled, so embedded commas and quotes keep their column.
+                        pList.Add(string.Format("\"{0}\"", obj.ToString().Replace("\"", "\"\"")));
                     }
                     streamWriter.WriteLine(string.Join(",", pList.ToArray()));
 
@@ -308,7 +308,7 @@ namespace jalvoza.lanrera
                         pList.Clear();
                         foreach (var value in dr.ItemArray)
                         {
-                            pList.Add(string.Format("\"{0}\"", value));
+                            pList.Add(string.Format("\"{0}\"", value.ToString().Replace("\"", "\"\"")));
                         }
                         streamWriter.WriteLine(string.Join(",", pList.ToArray()));
                     }

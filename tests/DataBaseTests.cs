@@ -12,7 +12,7 @@ namespace jalvoza.lanrera.Tests
             new object[] { "ID", "Name", "Qty" },
             new object[] { 1, "a", 10 },
             new object[] { 2, "b", 20 },
-            new object[] { 3, "c", 30 },
+            new object[] { 3, "c \"x\"", 30 },
         };
 
         // A failing statement fails the test with the provider's message.
@@ -40,7 +40,7 @@ namespace jalvoza.lanrera.Tests
             var sql = DataBase.GetQuerySql(file, DataBase.GetTableRC("Sheet1$", 2, false));
             var dt = DataBase.ExecuteQuery(sql);
             Assert.Equal("ID", dt.Columns[0].ColumnName);
-            Assert.Equal(new[] { "1|a|10", "2|b|20", "3|c|30" }, Rows(dt));
+            Assert.Equal(new[] { "1|a|10", "2|b|20", "3|c \"x\"|30" }, Rows(dt));
         }
 
         [Fact]
@@ -79,7 +79,7 @@ namespace jalvoza.lanrera.Tests
             if (extension == ".csv") DataBase.DtToCsv(DataBase.ExecuteQuery(sql), file);
             else DataBase.Export2File(file, sql);
             var back = new DataBase(file);
-            Assert.Equal(new[] { "2|b|20", "3|c|30" }, Rows(DataBase.ExecuteQuery(DataBase.GetQuerySql(file, back.GetNames()[0]))));
+            Assert.Equal(new[] { "2|b|20", "3|c \"x\"|30" }, Rows(DataBase.ExecuteQuery(DataBase.GetQuerySql(file, back.GetNames()[0]))));
         }
     }
 }
