@@ -8,6 +8,7 @@ namespace jalvoza.lanrera.Tests
         [Fact]
         public void StepsThroughEachEntryOnceClampedAtBothEnds()
         {
+            Assert.Equal("", new History().Down());
             var history = new History();
             foreach (var text in new[] { "a", "b", "c" }) history.Add(text);
             Assert.Equal(new[] { "b", "a", "", "" }, Enumerable.Range(0, 4).Select(_ => history.Up()));
