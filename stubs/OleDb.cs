@@ -55,8 +55,8 @@ namespace System.Data.OleDb
             dt.Columns.Add("TABLE_NAME");
             var workbook = OpenWorkbook(source);
             // As ACE does, a name with a space or other sign is given in single quotes: 'My Sheet$'.
-            for (int i = 0; i < workbook.NumberOfSheets; i++)
-                dt.Rows.Add(Regex.IsMatch(workbook.GetSheetName(i), @"^\w+$") ? workbook.GetSheetName(i) + "$" : "'" + workbook.GetSheetName(i) + "$'");
+            foreach (var name in Enumerable.Range(0, workbook.NumberOfSheets).Select(workbook.GetSheetName))
+                dt.Rows.Add(Regex.IsMatch(name, @"^\w+$") ? name + "$" : "'" + name + "$'");
             return dt;
         }
 
