@@ -1,4 +1,3 @@
-using System.Data.OleDb;
 using System.Collections.Generic;
 
 namespace jalvoza.lanrera
@@ -18,7 +17,7 @@ namespace jalvoza.lanrera
         /// Reads never return below 0; setting any value past the end pins the index to the last
         /// entry, so Add with int.MaxValue points it at the newest item.
         /// </summary>
-        private int Intex
+        private int Index
         {
             get
             {
@@ -27,28 +26,28 @@ namespace jalvoza.lanrera
             }
             set
             {
-                _index = value < history.Count ? value : _index = history.Count - 1;
+                _index = value < history.Count ? value : history.Count - 1;
             }
         }
 
         public void Add(string text)
         {
             history.Add(text);
-            Intex = int.MaxValue;
+            Index = int.MaxValue;
         }
 
         // The index sits on the entry shown last; each step moves it, then reads through the
         // clamped getter, so neither direction repeats an entry except at the ends.
         public string Up()
         {
-            Intex--;
-            return history[Intex];
+            Index--;
+            return history[Index];
         }
 
         public string Down()
         {
-            Intex++;
-            return history[Intex];
+            Index++;
+            return history[Index];
         }
     }
 }
