@@ -18,7 +18,7 @@ namespace jalvoza.lanrera
 
         public string FileName { get; private set; }
 
-        private Dictionary<string, Table> tableName = new Dictionary<string, Table>();
+        private Dictionary<string, Table> tables = new Dictionary<string, Table>();
 
         public DataBase(string fileName) => FileName = fileName;
         /// <summary>
@@ -54,8 +54,8 @@ namespace jalvoza.lanrera
         {
             Array.ForEach(
                 GetTables(FileName).Where(n => !Regex.Match(n, @"\$(?!'$).").Success).ToArray(),
-                x => tableName.Add(x, new Table()));
-            return tableName.Keys.ToArray();
+                x => tables.Add(x, new Table()));
+            return tables.Keys.ToArray();
         }
 
         class Table
@@ -71,7 +71,7 @@ namespace jalvoza.lanrera
         public string GetTmpName(string tableName)
         {
             string str = null;
-            if (this.tableName.TryGetValue(tableName, out Table tableInfo))
+            if (tables.TryGetValue(tableName, out Table tableInfo))
             {
                 if (tableInfo.tmpName == null)
                 {
@@ -90,7 +90,7 @@ namespace jalvoza.lanrera
         public string[] GetFields(string tableName)
         {
             var cols = new string[0];
-            if (this.tableName.TryGetValue(tableName, out Table tableInfo))
+            if (tables.TryGetValue(tableName, out Table tableInfo))
             {
                 if (tableInfo.cols == null)
                 {
@@ -164,8 +164,8 @@ namespace jalvoza.lanrera
                 try
                 {
                     connection.Open();
-                    using (var cmd = new OleDbDataAdapter(sql, connection))
-                        cmd.Fill(dt);
+                    using (var adapter = new OleDbDataAdapter(sql, connection))
+                        adapter.Fill(dt);
                 }
                 catch (Exception ex)
                 {
@@ -203,25 +203,25 @@ namespace jalvoza.lanrera
         /// </summary>
         static string GetconnString(string dbfile)
         {
-            string gettmpFilePath = null;
+            string connString = null;
             switch (Path.GetExtension(dbfile))
             {
                 case ".xls":
                 case ".xlsx":
-                    gettmpFilePath = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + dbfile
+                    connString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + dbfile
                         + ";Extended Properties=\"Excel 12.0;HDR=YES\";";
                     break;
                 case ".csv":
                 case ".txt":
                     var dir = Path.GetDirectoryName(dbfile);
-                    gettmpFilePath = "Provider=Microsoft.ACE.OLEDB.12.0;;Data Source=" + dir + ";Extended Properties=\"text;HDR=YES;FMT=Delimited\";";
+                    connString = "Provider=Microsoft.ACE.OLEDB.12.0;;Data Source=" + dir + ";Extended Properties=\"text;HDR=YES;FMT=Delimited\";";
                     break;
                 case ".tmp":
                 case ".mdb":
-                    gettmpFilePath = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + dbfile + ";";
+                    connString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + dbfile + ";";
                     break;
             }
-            return gettmpFilePath;
+            return connString;
         }
 
         /// <summary>
@@ -287,23 +287,23 @@ namespace jalvoza.lanrera
                 }
         }
 
-        public static void DtToCsv(DataTable dt1, string csvFile)
+        public static void DtToCsv(DataTable dt, string csvFile)
         {
             // An empty table writes nothing, not even a header line.
-            if (dt1.Rows.Count == 0) return;
+            if (dt.Rows.Count == 0) return;
             using (var streamWriter = new StreamWriter(csvFile, false, System.Text.Encoding.Default))
                 try
                 {
                     List<string> pList = new List<string>();
-                    foreach (var obj in dt1.Columns)
+                    foreach (var column in dt.Columns)
                     {
                         // Every header and value is wrapped in double quotes, with its own quotes
                         // doubled, so embedded commas and quotes keep their column.
-                        pList.Add(string.Format("\"{0}\"", obj.ToString().Replace("\"", "\"\"")));
+                        pList.Add(string.Format("\"{0}\"", column.ToString().Replace("\"", "\"\"")));
                     }
                     streamWriter.WriteLine(string.Join(",", pList.ToArray()));
 
-                    foreach (DataRow dr in dt1.Rows)
+                    foreach (DataRow dr in dt.Rows)
                     {
                         pList.Clear();
                         foreach (var value in dr.ItemArray)
