@@ -9,11 +9,7 @@ namespace jalvoza.lanrera
 
         private static bool TestTypeProgID(string progID)
         {
-            var tob = Type.GetTypeFromProgID(progID);
-
-            if (tob != null)
-                return true;
-            return false;
+            return Type.GetTypeFromProgID(progID) != null;
         }
         /// <summary>
         /// 检查Excel是否安装
@@ -27,7 +23,7 @@ namespace jalvoza.lanrera
 
         public void SplitTable2()
         {
-            dynamic excelApp = Activator.CreateInstance(Type.GetTypeFromProgID("Excel.Application"));//启动Exce进程
+            dynamic excelApp = Activator.CreateInstance(Type.GetTypeFromProgID("Excel.Application"));//启动Excel进程
             dynamic excelWorkbook = null;
             try
             {
@@ -47,11 +43,11 @@ namespace jalvoza.lanrera
                 excelSheet.Range["A1"].Activate();
 
                 //源数据
-                dynamic sourceRange = excelSheet.Range[excelSheet.Cells[startRow, 1], excelSheet.Cells[rowCount, colCount]].Value;
+                dynamic sourceValues = excelSheet.Range[excelSheet.Cells[startRow, 1], excelSheet.Cells[rowCount, colCount]].Value;
 
                 // Excel returns the block as a 1-based object[,]. It is copied into 0-based jagged
                 // string rows, with empty cells left as null.
-                string[][] sourceData = RangeToArr2((object[,])sourceRange);
+                string[][] sourceData = RangeToArr2((object[,])sourceValues);
                 //遍历筛选条件
                 foreach (var filter in GetFilterTextArr(sourceData))
                 {
@@ -82,7 +78,6 @@ namespace jalvoza.lanrera
                     // only the current group.
                     excelWorkbook.SaveAs(filterFileName);
                 }
-                return;
             }
             catch (Exception ex)
             {
@@ -144,9 +139,8 @@ namespace jalvoza.lanrera
         }
         private static String[][] RangeToArr2(object[,] excelRange)
         {
-            var arr = excelRange;
-            int row_count = arr.GetLength(0);
-            int col_count = arr.GetLength(1);
+            int row_count = excelRange.GetLength(0);
+            int col_count = excelRange.GetLength(1);
             string[][] objArr = new string[row_count][];
             for (int i = 0; i < row_count; i++)
             {
@@ -154,7 +148,7 @@ namespace jalvoza.lanrera
                 for (int j = 0; j < col_count; j++)
                 {
                     // The source array is 1-based, so index i maps to i + 1.
-                    objArr[i][j] = arr[i + 1, j + 1]?.ToString();
+                    objArr[i][j] = excelRange[i + 1, j + 1]?.ToString();
                 }
             }
             return objArr;
@@ -162,12 +156,12 @@ namespace jalvoza.lanrera
 
         private static object[,] Arr2ToObject(string[][] objArr)
         {
-            int rowCont = objArr.Length;
+            int rowCount = objArr.Length;
             // At least one row is needed. Each group has one, because every filter comes from the
             // data.
             int colCount = objArr[0].Length;
-            String[,] strArr = new String[rowCont, colCount];
-            for (int i = 0; i < rowCont; i++)
+            String[,] strArr = new String[rowCount, colCount];
+            for (int i = 0; i < rowCount; i++)
             {
                 for (int j = 0; j < colCount; j++)
                 {
